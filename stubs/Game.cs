@@ -198,8 +198,9 @@ public class Hud : MonoBehaviour
         root.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width + 16f);
         fast.SetWidth(width);
         slow.SetWidth(width);
-        fast.SetValue(current / Mathf.Max(max, 1f));
-        slow.SetValue(current / Mathf.Max(max, 1f));
+        float value = current / Mathf.Max(max, 1f);
+        fast.SetValue(value);
+        slow.SetValue(value);
         text.text = Mathf.CeilToInt(current).ToString();
         animator.SetBool("Visible", current < max);
         // Each bar goes back to its own vanilla spot every frame.
