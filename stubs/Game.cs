@@ -112,31 +112,27 @@ public class Hud : MonoBehaviour
 
         var stamina = new Sprite { name = "StaminaFill" };
         var staminaMaterial = new Material { name = "StaminaMaterial" };
-        m_staminaBar2Root = HorizontalBar("StaminaBar", canvas, StaminaSpot, stamina, staminaMaterial, new Color(1f, 0.8f, 0.2f, 1f));
-        m_staminaAnimator = m_staminaBar2Root.GetComponent<Animator>();
-        m_staminaBar2Fast = m_staminaBar2Root.GetChild(1).GetComponent<GuiBar>();
-        m_staminaBar2Slow = m_staminaBar2Root.GetChild(2).GetComponent<GuiBar>();
-        m_staminaText = m_staminaBar2Root.GetChild(3).GetComponent<TMP_Text>();
-
-        m_eitrBarRoot = HorizontalBar("EitrBar", canvas, EitrSpot, stamina, staminaMaterial, new Color(0.6f, 0.3f, 1f, 1f));
-        m_eitrAnimator = m_eitrBarRoot.GetComponent<Animator>();
-        m_eitrBarFast = m_eitrBarRoot.GetChild(1).GetComponent<GuiBar>();
-        m_eitrBarSlow = m_eitrBarRoot.GetChild(2).GetComponent<GuiBar>();
-        m_eitrText = m_eitrBarRoot.GetChild(3).GetComponent<TMP_Text>();
+        m_staminaBar2Root = HorizontalBar("StaminaBar", canvas, StaminaSpot, stamina, staminaMaterial, new Color(1f, 0.8f, 0.2f, 1f),
+            out m_staminaAnimator, out m_staminaBar2Fast, out m_staminaBar2Slow, out m_staminaText);
+        m_eitrBarRoot = HorizontalBar("EitrBar", canvas, EitrSpot, stamina, staminaMaterial, new Color(0.6f, 0.3f, 1f, 1f),
+            out m_eitrAnimator, out m_eitrBarFast, out m_eitrBarSlow, out m_eitrText);
     }
 
     // Anchored at bottom centre: a background that stretches over it with a 2 px border, then fast, slow and
     // text, each of a fixed height and so anchored vertically at one point.
-    private static RectTransform HorizontalBar(string name, Transform canvas, Vector2 spot, Sprite sprite, Material material, Color color)
+    private static RectTransform HorizontalBar(string name, Transform canvas, Vector2 spot, Sprite sprite, Material material, Color color,
+        out Animator animator, out GuiBar fast, out GuiBar slow, out TMP_Text text)
     {
         var root = (RectTransform)new GameObject(name, typeof(RectTransform), typeof(Animator)).transform;
         root.SetParent(canvas);
         Place(root, new Vector2(0.5f, 0f), spot, new Vector2(176f, BarHeight)).pivot = new Vector2(0.5f, 0f);
         RectTransform background = Place(Add<Image>("Background", root).transform, new Vector2(0f, 0f), new Vector2(0f, 0f), new Vector2(4f, 4f));
         background.anchorMax = new Vector2(1f, 1f);
-        Bar("Fast", root, sprite, material, color, BarHeight / 2f);
-        Bar("Slow", root, sprite, material, color, BarHeight / 2f);
-        Stretch(Add<TMP_Text>("Text", root).transform, BarHeight / 2f, BarHeight);
+        animator = root.GetComponent<Animator>();
+        fast = Bar("Fast", root, sprite, material, color, BarHeight / 2f);
+        slow = Bar("Slow", root, sprite, material, color, BarHeight / 2f);
+        text = Add<TMP_Text>("Text", root);
+        Stretch(text.transform, BarHeight / 2f, BarHeight);
         return root;
     }
 
