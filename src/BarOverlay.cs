@@ -146,7 +146,7 @@ internal static class BarOverlay
         }
     }
 
-    private static void AddTransforms(List<Transform> list, System.Collections.Generic.IEnumerable<Component> components)
+    private static void AddTransforms(List<Transform> list, IEnumerable<Component> components)
     {
         if (components == null)
         {
